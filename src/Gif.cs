@@ -2,6 +2,8 @@
 
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Text;
 using SimpleGif.Data;
 using SimpleGif.GifCore;
 using SimpleGif.Internal;
@@ -29,6 +31,105 @@ namespace SimpleGif
             Height = height;
             Frames = frames;
         }
+
+        #region Methods
+
+        /// <summary>
+        /// Builds the palette on the caller's thread, then maps and LZW-encodes the frames on the
+        /// thread pool and returns at once. More than 256 colours are quantized through NeuQuant.
+        /// Never throws: a failure ends in Exception with Completed set.
+        /// </summary>
+        public EncodeProgress Encode()
+        {
+            var progress = new EncodeProgress();
+            try
+            {
+                progress.ProgressMax = Frames.Count;
+                var colors = new List<Color32>();
+                var lookup = new Dictionary<Color32, Int32>();
+                foreach (var frame in Frames)
+                    foreach (var color in frame.Pixels)
+                        if (!lookup.ContainsKey(color))
+                        {
+                            lookup.Add(color, colors.Count);
+                            colors.Add(color);
+                        }
+
+                var transparent = lookup.ContainsKey(new Color32());
+                var transparentIndex = (Byte) 0;
+                Byte[] palette;
+                Func<Color32, Byte> map;
+                if (colors.Count <= 256)
+                {
+                    palette = colors.SelectMany(color => new[] {color.r, color.g, color.b}).ToArray();
+                    if (transparent)
+                        transparentIndex = (Byte) lookup[new Color32()];
+                    map = color => (Byte) lookup[color];
+                }
+                else
+                {
+                    var opaque = Frames.SelectMany(frame => frame.Pixels).Where(color => color.a > 0).ToArray();
+                    var quant = new NeuQuant(opaque, opaque.Length, 10, transparent ? 255 : 256);
+                    palette = quant.Process();
+                    if (transparent)
+                    {
+                        palette = palette.Concat(new Byte[3]).ToArray();
+                        transparentIndex = 255;
+                    }
+                    map = color => color.a == 0 ? (Byte) 255 : (Byte) quant.Map(color.r, color.g, color.b);
+                }
+
+                var count = palette.Length/3;
+                var size = 0;
+                while ((1 << (size + 1)) < count)
+                    size++;
+                var table = new Byte[3*(1 << (size + 1))];
+                Array.Copy(palette, table, palette.Length);
+                var minCodeSize = LzwEncoder.GetMinCodeSize((Byte) (count - 1));
+                var head = new List<Byte>(Encoding.ASCII.GetBytes("GIF89a"));
+                head.AddRange(new LogicalScreenDescriptor(Width, Height, 1, 7, 0, (Byte) size, 0, 0).GetBytes());
+                head.AddRange(table);
+                head.AddRange(new ApplicationExtension().GetBytes());
+
+                var parts = new Byte[Frames.Count][];
+                Action finish = delegate
+                {
+                    progress.Result = head.Concat(parts.SelectMany(part => part)).Concat(new Byte[] {0x3B}).ToArray();
+                    progress.Completed = true;
+                };
+                if (Frames.Count == 0)
+                    finish();
+                var sync = new Object();
+                ParallelNet20.For(0, Frames.Count, delegate(Int32 i)
+                {
+                    var indexes = new Byte[Width*Height];
+                    for (var j = 0; j < indexes.Length; j++)
+                        indexes[j] = map(Frames[i].Pixels[j]);
+                    var part = new GraphicControlExtension(4, 0, 2, 0, (Byte) (transparent ? 1 : 0), Frames[i].Delay, transparentIndex).GetBytes();
+                    part.AddRange(new ImageDescriptor(0, 0, Width, Height, 0, 0, 0, 0, 0).GetBytes());
+                    part.AddRange(new ImageData(minCodeSize, LzwEncoder.Encode(indexes, minCodeSize)).GetBytes());
+                    parts[i] = part.ToArray();
+                    lock (sync)
+                    {
+                        if (++progress.Progress < progress.ProgressMax)
+                            return;
+                    }
+                    finish();
+                }, delegate(Exception exception)
+                {
+                    progress.Exception = exception;
+                    progress.Completed = true;
+                }, false);
+            }
+            catch (Exception exception)
+            {
+                progress.Exception = exception;
+                progress.Completed = true;
+            }
+            return progress;
+        }
+
+        #endregion
 
         #region Static Methods
 

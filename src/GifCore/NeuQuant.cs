@@ -13,7 +13,7 @@ namespace SimpleGif.GifCore
     public class NeuQuant
     {
         //网络大小，默认256
-        private static int netsize = 0x100;
+        private readonly int netsize;
 
         /// <summary>
         /// Learn uses the first of these primes that does not divide the image length as its
@@ -40,10 +40,10 @@ namespace SimpleGif.GifCore
         private static readonly int beta = intbias >> betashift;
         private static readonly int betagamma = intbias << (gammashift - betashift);
         /// <summary>
-        /// Computed once at type initialisation from the default netsize: 256/8 = 32 neurons,
-        /// stored with 6 fractional bits. A later maxColors does not change it.
+        /// Taken from the default netsize, 256/8 = 32 neurons, stored with 6 fractional bits.
+        /// maxColors does not change it.
         /// </summary>
-        private static readonly int initrad = netsize >> 3;
+        private static readonly int initrad = 0x100 >> 3;
         private static readonly int radiusbiasshift = 0x06;
         private static readonly int radiusbias = 1 << radiusbiasshift;
         private static readonly int initradius = initrad*radiusbias;
@@ -58,13 +58,9 @@ namespace SimpleGif.GifCore
         private static readonly int alpharadbshift = alphabiasshift + radbiasshift;
         private static readonly int alpharadbias = 1 << alpharadbshift;
         private readonly Color32[] _image;
-        /// <summary>
-        /// Field initialisers run before the constructor body, so these arrays take netsize as it
-        /// was before this constructor assigns maxColors.
-        /// </summary>
-        private readonly int[] bias = new int[netsize];
+        private readonly int[] bias;
         private readonly int[][] network;
-        private readonly int[] freq = new int[netsize];
+        private readonly int[] freq;
         private readonly int imagelen;
         /// <summary>
         /// One entry per possible green value, whatever the network size.
@@ -73,12 +69,14 @@ namespace SimpleGif.GifCore
         private int sample;
 
         /// <summary>
-        /// netsize is static, so setting maxColors here changes it for every instance. Neurons
-        /// start spread along the grey diagonal, and each gets an equal share of freq.
+        /// netsize is maxColors for this instance alone. Neurons start spread along the grey
+        /// diagonal, and each gets an equal share of freq.
         /// </summary>
         public NeuQuant(Color32[] thepic, int len, int sample, int maxColors = 0x100)
         {
             netsize = maxColors;
+            bias = new int[netsize];
+            freq = new int[netsize];
             _image = thepic;
             imagelen = len;
             this.sample = sample;
