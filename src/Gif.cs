@@ -42,6 +42,11 @@ namespace SimpleGif
         public EncodeProgress Encode()
         {
             var progress = new EncodeProgress();
+            Action<Exception> fail = delegate(Exception exception)
+            {
+                progress.Exception = exception;
+                progress.Completed = true;
+            };
             try
             {
                 progress.ProgressMax = Frames.Count;
@@ -115,16 +120,11 @@ namespace SimpleGif
                             return;
                     }
                     finish();
-                }, delegate(Exception exception)
-                {
-                    progress.Exception = exception;
-                    progress.Completed = true;
-                }, false);
+                }, fail, false);
             }
             catch (Exception exception)
             {
-                progress.Exception = exception;
-                progress.Completed = true;
+                fail(exception);
             }
             return progress;
         }
@@ -140,6 +140,11 @@ namespace SimpleGif
         public static DecodeProgress Decode(Byte[] bytes)
         {
             var progress = new DecodeProgress();
+            Action<Exception> fail = delegate(Exception exception)
+            {
+                progress.Exception = exception;
+                progress.Completed = true;
+            };
             try
             {
                 var parser = new GifParser(bytes);
@@ -187,16 +192,11 @@ namespace SimpleGif
                     var frames = Compose(screen, descriptors, tables, controls, indexes);
                     progress.Gif = new Gif(screen.Width, screen.Height, frames);
                     progress.Completed = true;
-                }, delegate(Exception exception)
-                {
-                    progress.Exception = exception;
-                    progress.Completed = true;
-                }, false);
+                }, fail, false);
             }
             catch (Exception exception)
             {
-                progress.Exception = exception;
-                progress.Completed = true;
+                fail(exception);
             }
             return progress;
         }
