@@ -172,14 +172,14 @@ namespace SimpleGif
 
                 var screen = parser.ScreenDescriptor;
                 progress.FrameCount = descriptors.Count;
-                if (progress.FrameCount == 0)
-                {
-                    progress.Gif = new Gif(screen.Width, screen.Height, new List<GifFrame>());
-                    progress.Completed = true;
-                    return progress;
-                }
-
                 var indexes = new Byte[progress.FrameCount][];
+                Action finish = delegate
+                {
+                    progress.Gif = new Gif(screen.Width, screen.Height, Compose(screen, descriptors, tables, controls, indexes));
+                    progress.Completed = true;
+                };
+                if (progress.FrameCount == 0)
+                    finish();
                 var sync = new Object();
                 ParallelNet20.For(0, progress.FrameCount, delegate(Int32 i)
                 {
@@ -189,9 +189,7 @@ namespace SimpleGif
                         if (++progress.Progress < progress.FrameCount)
                             return;
                     }
-                    var frames = Compose(screen, descriptors, tables, controls, indexes);
-                    progress.Gif = new Gif(screen.Width, screen.Height, frames);
-                    progress.Completed = true;
+                    finish();
                 }, fail, false);
             }
             catch (Exception exception)
