@@ -22,7 +22,7 @@ namespace SimpleGif.GifCore
             var end_j = toExclusive;
             Exception exception = null;
             var count = new Counter();
-            var wait_event = new ManualResetEvent(false);
+            var wait_event = wait ? new ManualResetEvent(false) : null;
             WaitCallback callback = delegate(object b)
             {
                 if (exception == null)
@@ -41,9 +41,9 @@ namespace SimpleGif.GifCore
                     var i = count;
                     var i2 = i.counter + 1;
                     i.counter = i2;
-                    // The event is set by whichever item is last to finish, once the count reaches
-                    // the range length.
-                    if (i2 == end_j - start_j)
+                    // When the caller waits, the event is set by whichever item is last to finish,
+                    // once the count reaches the range length.
+                    if (wait && i2 == end_j - start_j)
                         wait_event.Set();
                 }
             };
@@ -51,6 +51,8 @@ namespace SimpleGif.GifCore
                 ThreadPool.QueueUserWorkItem(callback, j);
             if (wait && end_j > start_j)
                 wait_event.WaitOne();
+            if (wait)
+                wait_event.Close();
         }
 
         #region Nested type: Counter
