@@ -19,17 +19,17 @@ namespace SimpleGif.Internal
         /// </summary>
         public ApplicationExtension(Byte[] bytes, ref Int32 index)
         {
-            if (bytes[index++] != 0x21)
-                throw new Exception(p.t.H() + 0x21);
-            if (bytes[index++] != 0xFF)
-                throw new Exception(p.t.H() + 0xFF);
+            if (bytes[index++] != ExtensionIntroducer)
+                throw new Exception(p.t.H() + ExtensionIntroducer);
+            if (bytes[index++] != ApplicationLabel)
+                throw new Exception(p.t.H() + ApplicationLabel);
             BlockSize = bytes[index++];
             ApplicationIdentifier = BitUtils.ReadBytes(bytes, 8, ref index);
             AuthenticationCode = BitUtils.ReadBytes(bytes, 3, ref index);
             // ReadSubBlocks leaves the zero terminator unread, and it is checked next.
             ApplicationData = ReadSubBlocks(bytes, ref index);
-            if (bytes[index++] != 0x00)
-                throw new Exception(p.t.H() + 0x00);
+            if (bytes[index++] != BlockTerminator)
+                throw new Exception(p.t.H() + BlockTerminator);
         }
 
         public ApplicationExtension()

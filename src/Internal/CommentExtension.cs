@@ -15,13 +15,13 @@ namespace SimpleGif.Internal
         /// </summary>
         public CommentExtension(Byte[] bytes, ref Int32 index)
         {
-            if (bytes[index++] != 0x21)
-                throw new Exception(p.t.H() + 0x21);
-            if (bytes[index++] != 0xFE)
-                throw new Exception(p.t.H() + 0xFE);
+            if (bytes[index++] != ExtensionIntroducer)
+                throw new Exception(p.t.H() + ExtensionIntroducer);
+            if (bytes[index++] != CommentLabel)
+                throw new Exception(p.t.H() + CommentLabel);
             Data = ReadSubBlocks(bytes, ref index);
-            if (bytes[index++] != 0x00)
-                throw new Exception(p.t.H() + 0x00);
+            if (bytes[index++] != BlockTerminator)
+                throw new Exception(p.t.H() + BlockTerminator);
         }
     }
 }

@@ -50,32 +50,26 @@ namespace SimpleGif.Internal
                     // trailer
                     case 0x3B:
                         return blocks;
-                    // extension
-                    case 0x21:
+                    case Block.ExtensionIntroducer:
                         switch (bytes[index + 1])
                         {
-                            // plain text
-                            case 0x01:
+                            case Block.PlainTextLabel:
                                 blocks.Add(new PlainTextExtension(bytes, ref index));
                                 break;
-                            // graphic control
-                            case 0xF9:
+                            case Block.GraphicControlLabel:
                                 blocks.Add(new GraphicControlExtension(bytes, ref index));
                                 break;
-                            // comment
-                            case 0xFE:
+                            case Block.CommentLabel:
                                 blocks.Add(new CommentExtension(bytes, ref index));
                                 break;
-                            // application
-                            case 0xFF:
+                            case Block.ApplicationLabel:
                                 blocks.Add(new ApplicationExtension(bytes, ref index));
                                 break;
                             default:
                                 throw new NotSupportedException(p.t.e());
                         }
                         continue;
-                    // image descriptor
-                    case 0x2C:
+                    case Block.ImageSeparator:
                         // An image is added as descriptor, then an optional local colour table,
                         // then image data, in that order, so these blocks sit next to each other
                         // in the list.

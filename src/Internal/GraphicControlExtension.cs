@@ -23,10 +23,10 @@ namespace SimpleGif.Internal
         public GraphicControlExtension(Byte[] bytes, ref Int32 index)
         {
             // On a mismatch, the expected byte value is appended to the message.
-            if (bytes[index++] != 0x21)
-                throw new Exception(p.t.H() + 0x21);
-            if (bytes[index++] != 0xF9)
-                throw new Exception(p.t.H() + 0xF9);
+            if (bytes[index++] != ExtensionIntroducer)
+                throw new Exception(p.t.H() + ExtensionIntroducer);
+            if (bytes[index++] != GraphicControlLabel)
+                throw new Exception(p.t.H() + GraphicControlLabel);
             BlockSize = bytes[index++];
             // The packed byte reads, from the most significant bit: reserved (3), disposal (3),
             // user input (1), transparency flag (1). Index advances only on the last read.
@@ -37,8 +37,8 @@ namespace SimpleGif.Internal
             // Per the GIF format, the delay is in hundredths of a second.
             DelayTime = BitUtils.ReadUInt16(bytes, ref index);
             TransparentColorIndex = bytes[index++];
-            if (bytes[index++] != 0x00)
-                throw new Exception(p.t.H() + 0x00);
+            if (bytes[index++] != BlockTerminator)
+                throw new Exception(p.t.H() + BlockTerminator);
         }
 
         public GraphicControlExtension(Byte blockSize, Byte reserved, Byte disposalMethod, Byte userInputFlag, Byte transparentColorFlag, UInt16 delayTime, Byte transparentColorIndex)
@@ -58,14 +58,14 @@ namespace SimpleGif.Internal
         /// </summary>
         public System.Collections.Generic.List<Byte> GetBytes()
         {
-            var result = new System.Collections.Generic.List<Byte> { 0x21, 0xF9, BlockSize };
+            var result = new System.Collections.Generic.List<Byte> { ExtensionIntroducer, GraphicControlLabel, BlockSize };
             var packed =
                 BitUtils.PackBits(BitUtils.GetBit(Reserved, 2), BitUtils.GetBit(Reserved, 1), BitUtils.GetBit(Reserved, 0),
                             BitUtils.GetBit(DisposalMethod, 2), BitUtils.GetBit(DisposalMethod, 1), BitUtils.GetBit(DisposalMethod, 0), UserInputFlag == 1,  TransparentColorFlag == 1);
             result.Add(packed);
             result.AddRange(System.BitConverter.GetBytes(DelayTime));
             result.Add(TransparentColorIndex);
-            result.Add(0);
+            result.Add(BlockTerminator);
             return result;
         }
     }

@@ -21,7 +21,7 @@ namespace SimpleGif.Internal
             LzwMinimumCodeSize = bytes[index++];
             Data = ReadSubBlocks(bytes, ref index);
             Terminator = bytes[index++];
-            if (Terminator != 0x00)
+            if (Terminator != BlockTerminator)
                 throw new Exception(p.t.g());
         }
 
@@ -47,7 +47,7 @@ namespace SimpleGif.Internal
                 resultIndex += blockSize + 1;
                 dataIndex += blockSize;
             }
-            result[result.Length - 1] = 0x00;
+            result[result.Length - 1] = BlockTerminator;
             return result;
         }
     }

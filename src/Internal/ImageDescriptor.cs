@@ -25,8 +25,8 @@ namespace SimpleGif.Internal
 
         public ImageDescriptor(Byte[] bytes, ref Int32 index)
         {
-            if (bytes[index++] != 0x2C)
-                throw new Exception(p.t.H() + 0x2C);
+            if (bytes[index++] != ImageSeparator)
+                throw new Exception(p.t.H() + ImageSeparator);
             Left = BitUtils.ReadUInt16(bytes, ref index);
             Top = BitUtils.ReadUInt16(bytes, ref index);
             Width = BitUtils.ReadUInt16(bytes, ref index);
@@ -59,7 +59,7 @@ namespace SimpleGif.Internal
         /// </summary>
         public List<Byte> GetBytes()
         {
-            var result = new List<Byte> { 0x2C };
+            var result = new List<Byte> { ImageSeparator };
             result.AddRange(BitConverter.GetBytes(Left));
             result.AddRange(BitConverter.GetBytes(Top));
             result.AddRange(BitConverter.GetBytes(Width));

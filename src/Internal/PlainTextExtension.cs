@@ -25,10 +25,10 @@ namespace SimpleGif.Internal
         /// </summary>
         public PlainTextExtension(Byte[] bytes, ref Int32 index)
         {
-            if (bytes[index++] != 0x21)
-                throw new Exception(p.t.h() + 0x21);
-            if (bytes[index++] != 0x01)
-                throw new Exception(p.t.h() + 0x01);
+            if (bytes[index++] != ExtensionIntroducer)
+                throw new Exception(p.t.h() + ExtensionIntroducer);
+            if (bytes[index++] != PlainTextLabel)
+                throw new Exception(p.t.h() + PlainTextLabel);
             BlockSize = bytes[index++];
             Left = BitUtils.ReadUInt16(bytes, ref index);
             Top = BitUtils.ReadUInt16(bytes, ref index);
@@ -39,8 +39,8 @@ namespace SimpleGif.Internal
             ForegroundColorIndex = bytes[index++];
             BackgroundColorIndex = bytes[index++];
             Data = ReadSubBlocks(bytes, ref index);
-            if (bytes[index++] != 0x00)
-                throw new Exception(p.t.H() + 0x00);
+            if (bytes[index++] != BlockTerminator)
+                throw new Exception(p.t.H() + BlockTerminator);
         }
     }
 }
