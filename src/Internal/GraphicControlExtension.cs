@@ -1,6 +1,7 @@
 #region Using Directives
 
 using System;
+using System.Collections.Generic;
 
 #endregion
 
@@ -56,14 +57,14 @@ namespace SimpleGif.Internal
         /// Writes the same layout. BlockSize is written as stored, not recomputed, and only the low
         /// three bits of Reserved and DisposalMethod are kept.
         /// </summary>
-        public System.Collections.Generic.List<Byte> GetBytes()
+        public List<Byte> GetBytes()
         {
-            var result = new System.Collections.Generic.List<Byte> { ExtensionIntroducer, GraphicControlLabel, BlockSize };
+            var result = new List<Byte> { ExtensionIntroducer, GraphicControlLabel, BlockSize };
             var packed =
                 BitUtils.PackBits(BitUtils.GetBit(Reserved, 2), BitUtils.GetBit(Reserved, 1), BitUtils.GetBit(Reserved, 0),
                             BitUtils.GetBit(DisposalMethod, 2), BitUtils.GetBit(DisposalMethod, 1), BitUtils.GetBit(DisposalMethod, 0), UserInputFlag == 1,  TransparentColorFlag == 1);
             result.Add(packed);
-            result.AddRange(System.BitConverter.GetBytes(DelayTime));
+            result.AddRange(BitConverter.GetBytes(DelayTime));
             result.Add(TransparentColorIndex);
             result.Add(BlockTerminator);
             return result;
