@@ -24,7 +24,7 @@ namespace SimpleGif.Internal
 
         public static UInt16 ReadUInt16(Byte[] bytes, ref Int32 index)
         {
-            var value = (UInt16) BitConverter.ToInt16(bytes, index);
+            var value = BitConverter.ToUInt16(bytes, index);
             index += 2;
             return value;
         }
