@@ -18,41 +18,37 @@ namespace SimpleGif.GifCore
         public static void For(int fromInclusive, int toExclusive, Action<int> body, Action<Exception> onException =
             null, bool wait = true)
         {
-            var start_j = fromInclusive;
-            var end_j = toExclusive;
             Exception exception = null;
             var count = new Counter();
-            var wait_event = wait ? new ManualResetEvent(false) : null;
-            WaitCallback callback = delegate(object b)
+            var waitEvent = wait ? new ManualResetEvent(false) : null;
+            WaitCallback callback = delegate(object index)
             {
                 if (exception == null)
                     try
                     {
-                        body((int) b);
+                        body((int) index);
                     }
-                    catch (Exception exception1)
+                    catch (Exception e)
                     {
-                        exception = exception1;
+                        exception = e;
                         if (onException != null)
-                            onException(exception1);
+                            onException(e);
                     }
                 lock (count)
                 {
-                    var i = count;
-                    var i2 = i.counter + 1;
-                    i.counter = i2;
+                    count.counter++;
                     // When the caller waits, the event is set by whichever item is last to finish,
                     // once the count reaches the range length.
-                    if (wait && i2 == end_j - start_j)
-                        wait_event.Set();
+                    if (wait && count.counter == toExclusive - fromInclusive)
+                        waitEvent.Set();
                 }
             };
-            for (var j = start_j; j < end_j; j++)
+            for (var j = fromInclusive; j < toExclusive; j++)
                 ThreadPool.QueueUserWorkItem(callback, j);
-            if (wait && end_j > start_j)
-                wait_event.WaitOne();
+            if (wait && toExclusive > fromInclusive)
+                waitEvent.WaitOne();
             if (wait)
-                wait_event.Close();
+                waitEvent.Close();
         }
 
         #region Nested type: Counter
