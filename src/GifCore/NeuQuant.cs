@@ -106,13 +106,13 @@ namespace SimpleGif.GifCore
                 index[network[i][3]] = i;
                 /* record map i */
             }
-            var olddic = 0;
+            var offset = 0;
             for (var i = 0; i < netsize; i++)
             {
                 var j = index[i];
-                unbiasresult[olddic++] = (byte) network[j][0];
-                unbiasresult[olddic++] = (byte) network[j][1];
-                unbiasresult[olddic++] = (byte) network[j][2];
+                unbiasresult[offset++] = (byte) network[j][0];
+                unbiasresult[offset++] = (byte) network[j][1];
+                unbiasresult[offset++] = (byte) network[j][2];
             }
             return unbiasresult;
         }
