@@ -197,7 +197,6 @@ namespace SimpleGif.GifCore
             alphadec = 30 + (sample - 1)/3;
             int i, j;
             int rad, step, delta, samplepixels, pix, lim, alpha, b, g, r;
-            var ptr = _image;
             pix = 0;
             lim = imagelen;
             samplepixels = imagelen/(3*sample);
@@ -224,9 +223,9 @@ namespace SimpleGif.GifCore
                 step = 3*prime4;
             for (i = 0; i < samplepixels;)
             {
-                r = (ptr[pix].r & 0xff) << netbiasshift;
-                g = (ptr[pix].g & 0xff) << netbiasshift;
-                b = (ptr[pix].b & 0xff) << netbiasshift;
+                r = _image[pix].r << netbiasshift;
+                g = _image[pix].g << netbiasshift;
+                b = _image[pix].b << netbiasshift;
                 j = Contest(r, g, b);
                 Altersingle(alpha, j, r, g, b);
                 if (rad != 0)
