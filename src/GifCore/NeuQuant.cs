@@ -465,6 +465,6 @@ namespace SimpleGif.GifCore
         /// <summary>
         /// 32 entries cover the largest radius, initrad.
         /// </summary>
-        private readonly int[] radpower = new int[32];
+        private readonly int[] radpower = new int[initrad];
     }
 }
